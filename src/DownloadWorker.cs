@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Extensions.Logging;
+using PELDEBEX.Client.Config;
+using PELDEBEX.Client.Global;
+using PELDEBEX.Client.Framework;
+using PELDEBEX.Client.Framework.BaseWorker;
+using PELDEBEX.Client.Framework.BaseWorker.EventArgs;
+using PELDEBEX.Client.Framework.Background.EventArgs;
+using PELDEBEX.Client.Framework.Background.Types;
+using PELDEBEX.Client.Framework.Default.EventArgs;
+using PELDEBEX.Client.Framework.Default.Types;
+using PELDEBEX.Client.Language;
+using PELDEBEX.Library.BaseTreeList;
+using PELDEBEX.Library.ClientLibrary;
+using PELDEBEX.Library.FormLibrary;
+using PELDEBEX.ServerCluster.CustomException;
+using PELDEBEX.ServerCluster.Object;
+using PELDEBEX.ServerCluster.Relation;
+
+namespace PELDEBEX.Library.BaseWorker
+{
+    /// <summary>
+    /// Base for workers that take a batch of item args, fetch any item whose file is missing or
+    /// invalid, and return every arg that has a usable file.
+    /// </summary>
+    public abstract class DownloadWorker<T> : AsyncWorker<IList<T>, IList<T>> where T : IBaseWorkerArgs
+    {
+        private TreeListHandler<T>
+    m_treeListHandler;
+        protected ItemType m_itemType;
+
+        protected CtrlBaseTreeList<T> m_treeList;
+
+        protected CtrlBaseTreeList<T> TreeList
+        {
+            get
+            {
+                return m_treeList;
+            }
+        }
+
+        public TreeListHandler<T> TreeListHandler
+        {
+            get
+            {
+                // Created lazily on first use, so TreeList must already be set by then or the
+                // handler is bound to null.
+                if (m_treeListHandler == null)
+                {
+                    m_treeListHandler = new TreeListHandler<T>(TreeList);
+                }
+                return m_treeListHandler;
+            }
+        }
+
+        protected override IList<T> _Run(IList<T> downloadArgs)
+        {
+            if (downloadArgs == null || downloadArgs.Count == 0)
+            {
+                return new List<T>();
+            }
+            List<T> list = new List<T>();
+            List<T> list2 = new List<T>();
+            List<RequestInfo> requestsToRemove = new List<RequestInfo>();
+            // Per-item progress is shown only for batches; a single download passes
+            // ifRaiseProgress=true and reports its own transfer progress instead.
+            bool flag = downloadArgs.Count > 1;
+            for (int i = 0; i < downloadArgs.Count; i++)
+            {
+                T val = downloadArgs[i];
+                if (flag)
+                {
+                    base.OnWorkerProgress(i + 1, downloadArgs.Count, LanguageService.GetString(ResourceStrings.StringTable.Get(320), new object[3]
+                    {
+                        LanguageService.GetString(ResourceStrings.StringTable.Get(810) + val.ItemType.ToString()).ToLower(),
+                        i + 1,
+                        downloadArgs.Count
+                    }));
+                }
+                // An item with a valid local file is returned as is, with no download, no read
+                // update and no list refresh.
+                if (!string.IsNullOrEmpty(val.BinaryFilePath) && PELDEBEX.Utils.Common.Disk.IsValidFile(val.BinaryFilePath))
+                {
+                    list.Add(val);
+                }
+                else
+                {
+                    try
+                    {
+                        DownloadAndStore(val, !flag);
+                    }
+                    catch (FileTransferException ex)
+                    {
+                        m_logger.LogError(ex, ResourceStrings.StringTable.Get(1450));
+                        // A missing file on the server abandons the whole batch and returns an
+                        // empty list, so items already downloaded earlier in the loop are not
+                        // refreshed or announced.
+                        if (ex.Type == FileTransferException.ExceptionType.FileNotFoundExeption)
+                        {
+                            return new List<T>();
+                        }
+                        throw;
+                    }
+                    // Unread items are marked read once their file arrives; the request goes
+                    // through an action rather than being written here.
+                    if (!val.IsRead)
+                    {
+                        ItemNew obj = new ItemNew
+                        {
+                            ItemId = val.ItemId,
+                            ItemType = m_itemType,
+                            Direction = val.ItemDirection,
+                            IsKnown = val.IsKnown,
+                            IsRead = true,
+                            IsRemoved = false,
+                            UserId = Global.LoginUserId
+                        };
+                        BaseWorkerRequestInfo requestInfo = new BaseWorkerRequestInfo((object)TreeList, BaseWorkerRequestType.UpdateIsRead, obj, (IBaseWorkerArgs)val);
+                        List<BaseWorkerRequestInfo> requests = new List<BaseWorkerRequestInfo>
+                        {
+                            requestInfo
+                        };
+                        BaseWorkerRequestEventArgs e = new BaseWorkerRequestEventArgs(requests);
+                        Actions.PerformAction(ResourceStrings.StringTable.Get(1276), ResourceStrings.StringTable.Get(26), TreeList, (EventArgs)e);
+                    }
+                    // list2 holds only the items downloaded in this run, so only they are
+                    // refreshed and announced below.
+                    list2.Add(val);
+                    list.Add(val);
+                }
+                // Cancellation is checked after each item and discards the whole result, including
+                // items already stored.
+                if (base.IfCancel)
+                {
+                    return new List<T>();
+                }
+            }
+            // Runs even when list2 is empty, so the update, the event and the request action below
+            // still fire.
+            TreeListHandler.Update(list2, addToQueue: false, moveTop: false);
+            ItemUpdatedEventArgs<T> eventArgs = new ItemUpdatedEventArgs<T>(list2, ItemUpdatedType.FileDownloaded);
+            ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(ResourceStrings.StringTable.Get(444), this, eventArgs);
+            // requestsToRemove is never filled here, so this always sends an empty request list.
+            Actions.PerformAction(ResourceStrings.StringTable.Get(842), ResourceStrings.StringTable.Get(918), TreeList, new RequestEventArgs(requestsToRemove));
+            return list;
+        }
+
+        protected override void _Cancel()
+        {
+            CancelDownload();
+        }
+
+        private void DownloadAndStore(T args, bool ifRaiseProgress)
+        {
+            string text = Download(args, ifRaiseProgress);
+            // When Download returns no valid file, BinaryFilePath is left unchanged and the item
+            // is still counted as downloaded.
+            if (PELDEBEX.Utils.Common.Disk.IsValidFile(text))
+            {
+                args.BinaryFilePath = Disk.MovePath(m_itemType, text);
+            }
+        }
+
+        protected abstract string Download(T args, bool ifRaiseProgress);
+
+        protected abstract void CancelDownload();
+    }
+}
