@@ -138,7 +138,7 @@ namespace PELDEBEX.Library.BaseWorker
             }
             // Runs even when list2 is empty, so the update, the event and the request action below
             // still fire.
-            TreeListHandler.Update(list2, addToQueue: false, moveTop: false);
+            TreeListHandler.Update(list2, ifRefreshFilter: false, ifRefreshNode: false);
             ItemUpdatedEventArgs<T> eventArgs = new ItemUpdatedEventArgs<T>(list2, ItemUpdatedType.FileDownloaded);
             ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(ResourceStrings.StringTable.Get(444), this, eventArgs);
             // requestsToRemove is never filled here, so this always sends an empty request list.

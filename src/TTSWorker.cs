@@ -7,6 +7,7 @@ using PELDEBEX.Library.FormLibrary;
 using System.Collections.Generic;
 using PELDEBEX.Client.Framework.BaseWorker;
 using PELDEBEX.Utils.Mail;
+using PELDEBEX.ServerCluster.Object;
 
 namespace PELDEBEX.Library.BaseWorker
 {

@@ -1,0 +1,9 @@
+namespace PELDEBEX.Client.Framework.Default.Types
+{
+    public enum ItemUpdatedType
+    {
+        FileDownloaded,
+        Read,
+        Known
+    }
+}
