@@ -173,7 +173,12 @@ namespace PELDEBEX.Tests
             SynchronizationContext previous = SynchronizationContext.Current;
             PumpContext context = new PumpContext();
             Tuple<bool, TOut> outcome = null;
-            worker.WorkerCompleted += (sender, ifSucceed, result) => outcome = Tuple.Create(ifSucceed, result);
+            Thread completedOn = null;
+            worker.WorkerCompleted += (sender, ifSucceed, result) =>
+            {
+                completedOn = Thread.CurrentThread;
+                outcome = Tuple.Create(ifSucceed, result);
+            };
             SynchronizationContext.SetSynchronizationContext(context);
             try
             {
@@ -194,6 +199,7 @@ namespace PELDEBEX.Tests
                 SynchronizationContext.SetSynchronizationContext(previous);
             }
             Assert.NotNull(outcome);
+            Assert.Same(Thread.CurrentThread, completedOn);
             return outcome;
         }
     }

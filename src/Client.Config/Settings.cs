@@ -45,29 +45,19 @@ namespace PELDEBEX.Client.Config
             return instance;
         }
 
-        private Keys playKeyCodes = Keys.F5;
         public Keys PlayKeyCodes
         {
             get
             {
-                return playKeyCodes;
-            }
-            set
-            {
-                playKeyCodes = value;
+                return Keys.F5;
             }
         }
 
-        private Keys stopKeyCodes = Keys.Escape;
         public Keys StopKeyCodes
         {
             get
             {
-                return stopKeyCodes;
-            }
-            set
-            {
-                stopKeyCodes = value;
+                return Keys.Escape;
             }
         }
     }
