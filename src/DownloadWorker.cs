@@ -86,9 +86,10 @@ namespace PELDEBEX.Library.BaseWorker
                 }
                 else
                 {
+                    bool ifStored;
                     try
                     {
-                        DownloadAndStore(val, !flag);
+                        ifStored = DownloadAndStore(val, !flag);
                     }
                     catch (FileTransferException ex)
                     {
@@ -104,7 +105,7 @@ namespace PELDEBEX.Library.BaseWorker
                     }
                     // Unread items are marked read once their file arrives; the request goes
                     // through an action rather than being written here.
-                    if (!val.IsRead)
+                    if (ifStored && !val.IsRead)
                     {
                         ItemNew obj = new ItemNew
                         {
@@ -125,9 +126,12 @@ namespace PELDEBEX.Library.BaseWorker
                         Actions.PerformAction(ResourceStrings.StringTable.Get(1276), ResourceStrings.StringTable.Get(26), TreeList, (EventArgs)e);
                     }
                     // list2 holds only the items downloaded in this run, so only they are
-                    // refreshed and announced below.
-                    list2.Add(val);
-                    list.Add(val);
+                    // refreshed and announced below. An item that got no valid file is left out.
+                    if (ifStored)
+                    {
+                        list2.Add(val);
+                        list.Add(val);
+                    }
                 }
                 // Cancellation is checked after each item and discards the whole result, including
                 // items already stored.
@@ -151,15 +155,17 @@ namespace PELDEBEX.Library.BaseWorker
             CancelDownload();
         }
 
-        private void DownloadAndStore(T args, bool ifRaiseProgress)
+        private bool DownloadAndStore(T args, bool ifRaiseProgress)
         {
             string text = Download(args, ifRaiseProgress);
             // When Download returns no valid file, BinaryFilePath is left unchanged and the item
-            // is still counted as downloaded.
+            // is not counted as downloaded.
             if (PELDEBEX.Utils.Common.Disk.IsValidFile(text))
             {
                 args.BinaryFilePath = Disk.MovePath(m_itemType, text);
+                return true;
             }
+            return false;
         }
 
         protected abstract string Download(T args, bool ifRaiseProgress);

@@ -104,10 +104,9 @@ namespace PELDEBEX.Library.BaseWorker
                     foreach (string text in array)
                     {
                         Guid result;
-                        // Cached files are named by item id; any file whose name is not a Guid is
-                        // deleted. Two files with the same Guid but different extensions make Add
-                        // throw, and the catch then ends the load with null.
-                        if (Guid.TryParse(Path.GetFileNameWithoutExtension(text), out result))
+                        // Cached files are named by item id; any file whose name is not a Guid, or
+                        // whose Guid an earlier file already holds, is deleted.
+                        if (Guid.TryParse(Path.GetFileNameWithoutExtension(text), out result) && !dictionary.ContainsKey(result))
                         {
                             dictionary.Add(result, text);
                         }

@@ -29,12 +29,17 @@ namespace PELDEBEX.Library.BaseWorker
                 MailMessage message = new MailMessage(arg.BinaryFilePath);
                 string destFolder = Disk.GetTempFolder(Global.TempPath);
                 // Related files are saved to destFolder only to build the body. The folder is
-                // deleted right after, so only the HTML string is kept.
-                string htmlBody = message.GetHtmlAndSaveRelatedFilesForLocal(destFolder);
-                list.Add(htmlBody);
-
-                //阅读完该邮件之后，移除相关联的临时文件
-                Disk.SafeDeleteDirectory(destFolder);
+                // deleted right after, even when that throws, so only the HTML string is kept.
+                try
+                {
+                    string htmlBody = message.GetHtmlAndSaveRelatedFilesForLocal(destFolder);
+                    list.Add(htmlBody);
+                }
+                finally
+                {
+                    //阅读完该邮件之后，移除相关联的临时文件
+                    Disk.SafeDeleteDirectory(destFolder);
+                }
             }
 
             ReadTextDelegate d = delegate(string htmlBody)

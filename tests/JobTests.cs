@@ -66,12 +66,18 @@ namespace PELDEBEX.Tests
         [Fact]
         public void DownloadStoresTheFilesMarksThemReadAndAnnouncesThem()
         {
-            List<MailArgs> mails = Mails(2);
+            List<MailArgs> mails = Mails(3);
             List.AddArgsRange(mails, false);
+            // The server gives no file for the last one: it is left out, unread.
+            List<MailArgs> stored = mails.Take(2).ToList();
             string store = Directory.CreateDirectory(Path.Combine(Root, "store")).FullName;
             MailDownloadWorker worker = new MailDownloadWorker(List);
             worker.Fetch = args =>
             {
+                if (args == mails[2])
+                {
+                    return null;
+                }
                 string path = Path.Combine(store, args.ItemId + ".eml");
                 File.WriteAllText(path, "mail");
                 return path;
@@ -79,17 +85,17 @@ namespace PELDEBEX.Tests
             List<int> progress = new List<int>();
             worker.WorkerProgress += (sender, current, total, message) => progress.Add(current);
 
-            Assert.Equal(mails, Run(worker, mails).Item2);
-            Assert.Equal(new[] { 1, 2 }, progress);
-            Assert.Equal(mails.Select(a => Path.Combine(Global.DataPath, "Mail", a.ItemId + ".eml")), mails.Select(a => a.BinaryFilePath));
-            Assert.All(mails, a => Assert.True(File.Exists(a.BinaryFilePath)));
-            Assert.Equal(mails, List.FindArgs("BinaryFilePath IS NOT NULL", "BinaryFileFriendlyName"));
+            Assert.Equal(stored, Run(worker, mails).Item2);
+            Assert.Equal(new[] { 1, 2, 3 }, progress);
+            Assert.Equal(stored.Select(a => Path.Combine(Global.DataPath, "Mail", a.ItemId + ".eml")), stored.Select(a => a.BinaryFilePath));
+            Assert.All(stored, a => Assert.True(File.Exists(a.BinaryFilePath)));
+            Assert.Equal(stored, List.FindArgs("BinaryFilePath IS NOT NULL", "BinaryFileFriendlyName"));
             List<BaseWorkerRequestInfo> reads = Sent<BaseWorkerRequestEventArgs>(ResourceStrings.StringTable.Get(26)).Select(e => Assert.Single(e.Requests)).ToList();
-            Assert.Equal(mails.Select(a => a.ItemId), reads.Select(r => r.Item.ItemId));
+            Assert.Equal(stored.Select(a => a.ItemId), reads.Select(r => r.Item.ItemId));
             Assert.All(reads, r => Assert.True(r.Type == BaseWorkerRequestType.UpdateIsRead && r.Item.IsRead));
             ItemUpdatedEventArgs<MailArgs> downloaded = Assert.Single(Sent<ItemUpdatedEventArgs<MailArgs>>(ResourceStrings.StringTable.Get(444)));
             Assert.Equal(ItemUpdatedType.FileDownloaded, downloaded.Type);
-            Assert.Equal(mails, downloaded.Args);
+            Assert.Equal(stored, downloaded.Args);
         }
 
         [Fact]
