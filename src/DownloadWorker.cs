@@ -26,8 +26,7 @@ namespace PELDEBEX.Library.BaseWorker
     /// </summary>
     public abstract class DownloadWorker<T> : AsyncWorker<IList<T>, IList<T>> where T : IBaseWorkerArgs
     {
-        private TreeListHandler<T>
-    m_treeListHandler;
+        private TreeListHandler<T> m_treeListHandler;
         protected ItemType m_itemType;
 
         protected CtrlBaseTreeList<T> m_treeList;
@@ -60,36 +59,36 @@ namespace PELDEBEX.Library.BaseWorker
             {
                 return new List<T>();
             }
-            List<T> list = new List<T>();
-            List<T> list2 = new List<T>();
+            List<T> usableArgs = new List<T>();
+            List<T> downloadedArgs = new List<T>();
             List<RequestInfo> requestsToRemove = new List<RequestInfo>();
             // Per-item progress is shown only for batches; a single download passes
             // ifRaiseProgress=true and reports its own transfer progress instead.
-            bool flag = downloadArgs.Count > 1;
+            bool isBatch = downloadArgs.Count > 1;
             for (int i = 0; i < downloadArgs.Count; i++)
             {
-                T val = downloadArgs[i];
-                if (flag)
+                T arg = downloadArgs[i];
+                if (isBatch)
                 {
-                    base.OnWorkerProgress(i + 1, downloadArgs.Count, LanguageService.GetString(ResourceStrings.StringTable.Get(320), new object[3]
+                    OnWorkerProgress(i + 1, downloadArgs.Count, LanguageService.GetString(ResourceStrings.StringTable.Get(320), new object[]
                     {
-                        LanguageService.GetString(ResourceStrings.StringTable.Get(810) + val.ItemType.ToString()).ToLower(),
+                        LanguageService.GetString(ResourceStrings.StringTable.Get(810) + arg.ItemType.ToString()).ToLower(),
                         i + 1,
                         downloadArgs.Count
                     }));
                 }
                 // An item with a valid local file is returned as is, with no download, no read
                 // update and no list refresh.
-                if (!string.IsNullOrEmpty(val.BinaryFilePath) && PELDEBEX.Utils.Common.Disk.IsValidFile(val.BinaryFilePath))
+                if (!string.IsNullOrEmpty(arg.BinaryFilePath) && PELDEBEX.Utils.Common.Disk.IsValidFile(arg.BinaryFilePath))
                 {
-                    list.Add(val);
+                    usableArgs.Add(arg);
                 }
                 else
                 {
                     bool ifStored;
                     try
                     {
-                        ifStored = DownloadAndStore(val, !flag);
+                        ifStored = DownloadAndStore(arg, !isBatch);
                     }
                     catch (FileTransferException ex)
                     {
@@ -105,49 +104,49 @@ namespace PELDEBEX.Library.BaseWorker
                     }
                     // Unread items are marked read once their file arrives; the request goes
                     // through an action rather than being written here.
-                    if (ifStored && !val.IsRead)
+                    if (ifStored && !arg.IsRead)
                     {
-                        ItemNew obj = new ItemNew
+                        ItemNew itemNew = new ItemNew
                         {
-                            ItemId = val.ItemId,
+                            ItemId = arg.ItemId,
                             ItemType = m_itemType,
-                            Direction = val.ItemDirection,
-                            IsKnown = val.IsKnown,
+                            Direction = arg.ItemDirection,
+                            IsKnown = arg.IsKnown,
                             IsRead = true,
                             IsRemoved = false,
                             UserId = Global.LoginUserId
                         };
-                        BaseWorkerRequestInfo requestInfo = new BaseWorkerRequestInfo((object)TreeList, BaseWorkerRequestType.UpdateIsRead, obj, (IBaseWorkerArgs)val);
+                        BaseWorkerRequestInfo requestInfo = new BaseWorkerRequestInfo(TreeList, BaseWorkerRequestType.UpdateIsRead, itemNew, arg);
                         List<BaseWorkerRequestInfo> requests = new List<BaseWorkerRequestInfo>
                         {
                             requestInfo
                         };
                         BaseWorkerRequestEventArgs e = new BaseWorkerRequestEventArgs(requests);
-                        Actions.PerformAction(ResourceStrings.StringTable.Get(1276), ResourceStrings.StringTable.Get(26), TreeList, (EventArgs)e);
+                        Actions.PerformAction(ResourceStrings.StringTable.Get(1276), ResourceStrings.StringTable.Get(26), TreeList, e);
                     }
-                    // list2 holds only the items downloaded in this run, so only they are
+                    // downloadedArgs holds only the items downloaded in this run, so only they are
                     // refreshed and announced below. An item that got no valid file is left out.
                     if (ifStored)
                     {
-                        list2.Add(val);
-                        list.Add(val);
+                        downloadedArgs.Add(arg);
+                        usableArgs.Add(arg);
                     }
                 }
                 // Cancellation is checked after each item and discards the whole result, including
                 // items already stored.
-                if (base.IfCancel)
+                if (IfCancel)
                 {
                     return new List<T>();
                 }
             }
-            // Runs even when list2 is empty, so the update, the event and the request action below
+            // Runs even when downloadedArgs is empty, so the update, the event and the request action below
             // still fire.
-            TreeListHandler.Update(list2, ifRefreshFilter: false, ifRefreshNode: false);
-            ItemUpdatedEventArgs<T> eventArgs = new ItemUpdatedEventArgs<T>(list2, ItemUpdatedType.FileDownloaded);
+            TreeListHandler.Update(downloadedArgs, ifRefreshFilter: false, ifRefreshNode: false);
+            ItemUpdatedEventArgs<T> eventArgs = new ItemUpdatedEventArgs<T>(downloadedArgs, ItemUpdatedType.FileDownloaded);
             ModuleInfoCollection.DefaultModule.RaiseSupportedEvent(ResourceStrings.StringTable.Get(444), this, eventArgs);
             // requestsToRemove is never filled here, so this always sends an empty request list.
             Actions.PerformAction(ResourceStrings.StringTable.Get(842), ResourceStrings.StringTable.Get(918), TreeList, new RequestEventArgs(requestsToRemove));
-            return list;
+            return usableArgs;
         }
 
         protected override void _Cancel()
@@ -157,12 +156,12 @@ namespace PELDEBEX.Library.BaseWorker
 
         private bool DownloadAndStore(T args, bool ifRaiseProgress)
         {
-            string text = Download(args, ifRaiseProgress);
+            string downloadedPath = Download(args, ifRaiseProgress);
             // When Download returns no valid file, BinaryFilePath is left unchanged and the item
             // is not counted as downloaded.
-            if (PELDEBEX.Utils.Common.Disk.IsValidFile(text))
+            if (PELDEBEX.Utils.Common.Disk.IsValidFile(downloadedPath))
             {
-                args.BinaryFilePath = Disk.MovePath(m_itemType, text);
+                args.BinaryFilePath = Disk.MovePath(m_itemType, downloadedPath);
                 return true;
             }
             return false;
