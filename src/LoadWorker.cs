@@ -24,8 +24,7 @@ namespace PELDEBEX.Library.BaseWorker
 
         private bool m_keepAllRecord;
 
-        private ITreeListHost<T>
-    m_host;
+        private ITreeListHost<T> m_host;
 
         protected bool KeepAllRecord
         {
@@ -77,19 +76,19 @@ namespace PELDEBEX.Library.BaseWorker
                 DateTime universalTime = DateTime.Now.Date.AddDays(-ActivityLog.GetDaysToKeep(m_itemType)).ToUniversalTime();
                 m_logger.LogDebug(ResourceStrings.StringTable.Get(1522), m_itemType, universalTime.ToLongDateString(), universalTime.ToLongTimeString());
                 var stopwatch = System.Diagnostics.Stopwatch.StartNew();
-                IList<T> list = LoadDB(universalTime);
+                IList<T> items = LoadDB(universalTime);
                 var elapsed = stopwatch.Elapsed;
                 stopwatch.Reset();
-                m_logger.LogDebug(ResourceStrings.StringTable.Get(1584), m_itemType, list.Count, elapsed.TotalSeconds);
-                if (list.Count == 0)
+                m_logger.LogDebug(ResourceStrings.StringTable.Get(1584), m_itemType, items.Count, elapsed.TotalSeconds);
+                if (items.Count == 0)
                 {
                     // An empty result returns before the cache folder is scanned, so orphaned
                     // files stay on disk until some item is loaded.
-                    return list;
+                    return items;
                 }
                 m_logger.LogDebug(ResourceStrings.StringTable.Get(1668), m_itemType);
                 stopwatch.Start();
-                TreeList.AddArgsRange(list, ifFilter: false);
+                TreeList.AddArgsRange(items, ifFilter: false);
                 elapsed = stopwatch.Elapsed;
                 stopwatch.Reset();
                 m_logger.LogDebug(ResourceStrings.StringTable.Get(1736), m_itemType, elapsed.TotalSeconds);
@@ -98,44 +97,43 @@ namespace PELDEBEX.Library.BaseWorker
                 if (Disk.GetFolderPath(m_itemType) != null)
                 {
                     string[] files = Directory.GetFiles(Disk.GetFolderPath(m_itemType));
-                    Dictionary<Guid, string> dictionary = new Dictionary<Guid, string>();
-                    List<string> list2 = new List<string>();
-                    string[] array = files;
-                    foreach (string text in array)
+                    Dictionary<Guid, string> filesById = new Dictionary<Guid, string>();
+                    List<string> filesToDelete = new List<string>();
+                    foreach (string file in files)
                     {
-                        Guid result;
+                        Guid itemId;
                         // Cached files are named by item id; any file whose name is not a Guid, or
                         // whose Guid an earlier file already holds, is deleted.
-                        if (Guid.TryParse(Path.GetFileNameWithoutExtension(text), out result) && !dictionary.ContainsKey(result))
+                        if (Guid.TryParse(Path.GetFileNameWithoutExtension(file), out itemId) && !filesById.ContainsKey(itemId))
                         {
-                            dictionary.Add(result, text);
+                            filesById.Add(itemId, file);
                         }
                         else
                         {
-                            list2.Add(text);
+                            filesToDelete.Add(file);
                         }
                     }
-                    foreach (T item in list)
+                    foreach (T item in items)
                     {
-                        if (dictionary.ContainsKey(item.ItemId))
+                        if (filesById.ContainsKey(item.ItemId))
                         {
-                            item.BinaryFilePath = dictionary[item.ItemId];
+                            item.BinaryFilePath = filesById[item.ItemId];
                             // Matched entries are removed so that only files belonging to no
                             // loaded item remain to be deleted.
-                            dictionary.Remove(item.ItemId);
+                            filesById.Remove(item.ItemId);
                         }
                     }
-                    foreach (string item2 in list2)
+                    foreach (string file in filesToDelete)
                     {
-                        m_logger.LogDebug(ResourceStrings.StringTable.Get(1890), item2);
-                        PELDEBEX.Utils.Common.Disk.SafeDelete(item2);
+                        m_logger.LogDebug(ResourceStrings.StringTable.Get(1890), file);
+                        PELDEBEX.Utils.Common.Disk.SafeDelete(file);
                     }
                     // These files belong to items outside the retention window or no longer in the
                     // database.
-                    foreach (string value in dictionary.Values)
+                    foreach (string file in filesById.Values)
                     {
-                        m_logger.LogDebug(ResourceStrings.StringTable.Get(1890), value);
-                        PELDEBEX.Utils.Common.Disk.SafeDelete(value);
+                        m_logger.LogDebug(ResourceStrings.StringTable.Get(1890), file);
+                        PELDEBEX.Utils.Common.Disk.SafeDelete(file);
                     }
                     elapsed = stopwatch.Elapsed;
                     stopwatch.Reset();
@@ -143,22 +141,22 @@ namespace PELDEBEX.Library.BaseWorker
                 }
                 m_logger.LogDebug(ResourceStrings.StringTable.Get(2024), m_itemType);
                 stopwatch.Start();
-                List<RequestInfo> list3 = new List<RequestInfo>();
-                foreach (T item3 in list)
+                List<RequestInfo> downloadRequests = new List<RequestInfo>();
+                foreach (T item in items)
                 {
                     // An item with no matched file gets a download request; the requests are sent
                     // together in one action, even when the list is empty.
-                    if (string.IsNullOrEmpty(item3.BinaryFilePath))
+                    if (string.IsNullOrEmpty(item.BinaryFilePath))
                     {
-                        RequestInfo item = new RequestInfo((object)TreeList, RequestType.Download, m_itemType, item3.ItemId, null, (IBaseWorkerArgs)item3);
-                        list3.Add(item);
+                        RequestInfo request = new RequestInfo(TreeList, RequestType.Download, m_itemType, item.ItemId, null, item);
+                        downloadRequests.Add(request);
                     }
                 }
-                Actions.PerformAction(ResourceStrings.StringTable.Get(842), ResourceStrings.StringTable.Get(918), TreeList, (EventArgs)new RequestEventArgs(list3));
+                Actions.PerformAction(ResourceStrings.StringTable.Get(842), ResourceStrings.StringTable.Get(918), TreeList, new RequestEventArgs(downloadRequests));
                 elapsed = stopwatch.Elapsed;
                 stopwatch.Reset();
                 m_logger.LogDebug(ResourceStrings.StringTable.Get(2112), m_itemType, elapsed.TotalSeconds);
-                return list;
+                return items;
             }
             catch (Exception ex)
             {
