@@ -53,7 +53,7 @@ namespace PELDEBEX.Library.BaseWorker
 
             #region data
             List<T> result = new List<T>();
-            List<T> list = new List<T>();
+            List<T> updatedArgs = new List<T>();
             List<BaseWorkerRequestInfo> bwrInfoList = new List<BaseWorkerRequestInfo>();
             for (int i = 0; i < updateArgs.Count; i++)
             {
@@ -67,7 +67,7 @@ namespace PELDEBEX.Library.BaseWorker
                 // IsRead is copied from the argument, so callers set it on each item before Run.
                 itemNew.IsRead = arg.IsRead;
                 itemNew.UserId = Global.LoginUserId;
-                list.Add(arg);
+                updatedArgs.Add(arg);
                 result.Add(arg);
                 bwrInfoList.Add(new BaseWorkerRequestInfo(TreeList, BaseWorkerRequestType.Read, itemNew, arg));
             }
@@ -75,8 +75,8 @@ namespace PELDEBEX.Library.BaseWorker
 
             #region tree task
             // Both refresh flags are false here, while MarkSpamWorker refreshes the filter.
-            TreeListHandler.Update(list, false, false);
-            ItemUpdatedEventArgs<T> e = new ItemUpdatedEventArgs<T>(list, ItemUpdatedType.Read);
+            TreeListHandler.Update(updatedArgs, false, false);
+            ItemUpdatedEventArgs<T> e = new ItemUpdatedEventArgs<T>(updatedArgs, ItemUpdatedType.Read);
             // Other modules are told of the change before the server request is queued.
             ModuleInfoCollection.DefaultModule.RaiseSupportedEvent("ItemUpdated", TreeList, e);
             #endregion

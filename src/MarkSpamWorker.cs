@@ -54,7 +54,7 @@ namespace PELDEBEX.Library.BaseWorker
 
             #region data
             List<T> result = new List<T>();
-            List<T> list = new List<T>();
+            List<T> updatedArgs = new List<T>();
             List<BaseWorkerRequestInfo> bwrInfoList = new List<BaseWorkerRequestInfo>();
             for (int i = 0; i < markArgs.Count; i++)
             {
@@ -70,7 +70,7 @@ namespace PELDEBEX.Library.BaseWorker
                 // Update2Unknown also sets IsKnown to false on the argument itself, so the tree
                 // update below sees the new value.
                 ItemNew itemNew = Update2Unknown(arg);
-                list.Add(arg);
+                updatedArgs.Add(arg);
                 result.Add(arg);
                 bwrInfoList.Add(new BaseWorkerRequestInfo(TreeList, BaseWorkerRequestType.UnknownToKnown, itemNew, arg));
             }
@@ -78,10 +78,10 @@ namespace PELDEBEX.Library.BaseWorker
 
             #region tree task
             // The filter is refreshed here because IsKnown has changed.
-            TreeListHandler.Update(list, true, false);
-            // If every item was already unknown, list is empty but the update, the event and the
+            TreeListHandler.Update(updatedArgs, true, false);
+            // If every item was already unknown, updatedArgs is empty but the update, the event and the
             // server action still run.
-            ItemUpdatedEventArgs<T> e = new ItemUpdatedEventArgs<T>(list, ItemUpdatedType.Known);
+            ItemUpdatedEventArgs<T> e = new ItemUpdatedEventArgs<T>(updatedArgs, ItemUpdatedType.Known);
             ModuleInfoCollection.DefaultModule.RaiseSupportedEvent("ItemUpdated", TreeList, e);
             #endregion
             #region server task

@@ -64,9 +64,9 @@ namespace PELDEBEX.Library.BaseWorker
         protected override IList<T> _Run(QueryParam param)
         {
             m_logger.LogDebug("客户端开始查询数据库....", m_itemType);
-            IList<T> r = QueryDB(param);
+            IList<T> rows = QueryDB(param);
             m_logger.LogDebug("客户端-查询数据库完成....", m_itemType);
-            return r;
+            return rows;
         }
 
         /// <summary>

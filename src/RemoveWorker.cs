@@ -49,7 +49,7 @@ namespace PELDEBEX.Library.BaseWorker
 
             #region data
             List<T> result = new List<T>();
-            List<T> list = new List<T>();
+            List<T> removedArgs = new List<T>();
             List<BaseWorkerRequestInfo> bwrInfoList = new List<BaseWorkerRequestInfo>();
             for (int i = 0; i < removeArgs.Count; i++)
             {
@@ -68,14 +68,14 @@ namespace PELDEBEX.Library.BaseWorker
                 // The cached copy is deleted here, before the row is removed or the server is
                 // told.
                 Disk.SafeDelete(arg.BinaryFilePath);
-                list.Add(arg);
+                removedArgs.Add(arg);
                 result.Add(arg);
                 bwrInfoList.Add(new BaseWorkerRequestInfo(TreeList, BaseWorkerRequestType.Delete, itemNew, arg));
             }
             #endregion
 
             #region tree task
-            TreeListHandler.Remove(list);
+            TreeListHandler.Remove(removedArgs);
             #endregion
 
             #region server task

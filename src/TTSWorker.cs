@@ -21,10 +21,10 @@ namespace PELDEBEX.Library.BaseWorker
         protected override IList<T> _Run(IList<T> ttsArgs)
         {
             //下载附件。 执行下载动作
-            IList<T> r = base._Run(ttsArgs);
+            IList<T> downloaded = base._Run(ttsArgs);
 
-            List<string> list = new List<string>();
-            foreach (T arg in r)
+            List<string> htmlBodies = new List<string>();
+            foreach (T arg in downloaded)
             {
                 MailMessage message = new MailMessage(arg.BinaryFilePath);
                 string destFolder = Disk.GetTempFolder(Global.TempPath);
@@ -33,7 +33,7 @@ namespace PELDEBEX.Library.BaseWorker
                 try
                 {
                     string htmlBody = message.GetHtmlAndSaveRelatedFilesForLocal(destFolder);
-                    list.Add(htmlBody);
+                    htmlBodies.Add(htmlBody);
                 }
                 finally
                 {
@@ -56,12 +56,12 @@ namespace PELDEBEX.Library.BaseWorker
                 f.Show();
             };
 
-            foreach (string htmlBody in list)
+            foreach (string htmlBody in htmlBodies)
             {
                 this.Invoke(d, new object[] { htmlBody });
             }
 
-            return r;
+            return downloaded;
         }
     }
 }
