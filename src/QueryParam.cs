@@ -4,7 +4,7 @@ using PELDEBEX.ServerCluster.Object;
 namespace PELDEBEX.Library.BaseWorker
 {
     /// <summary>
-    /// QueryArgs
+    /// The parameters that QueryWorker hands to QueryDB.
     /// </summary>
     public class QueryParam : IEquatable<QueryParam>
     {
